@@ -239,7 +239,7 @@ document.getElementsByTagName('head')[0].appendChild(j);
                 // 処理の完了を待つのはあれなので、三秒待つ
                 await Task.Delay(3000);
                 await inject_jquery();
-                status = EnmStatus.Wait;
+                status = EnmStatus.MoveToListForm;
             }
             else
             {

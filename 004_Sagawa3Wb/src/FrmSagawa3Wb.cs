@@ -607,7 +607,7 @@ return correct;
         {
             string query = @"(function(){
 var correct = false;
-var link = $('a:contains(""送り状発行（e飛伝Ⅲ）"")');
+var button = $('a:contains(""送り状発行（e飛伝Ⅲ）"")');
 
 if( document.readyState == 'complete' && button.length > 0 ) {
   correct = true;
@@ -880,7 +880,7 @@ return correct;
 
 				timezoneKbn = "01";
 			}
-			else if( cur_invoice_data.delivery_time == "12:00-14-00" )
+			else if( cur_invoice_data.delivery_time == "12:00-14:00" )
 			{
 
 				timezoneKbn = "12";

@@ -14,6 +14,7 @@ using SuperSocket.SocketBase.Config;
 using SuperSocket.SocketBase.Logging;
 using SuperSocket.SocketBase.Protocol;
 using SuperSocket.WebSocket;
+using CloseReason = SuperSocket.SocketBase.CloseReason;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -52,6 +53,7 @@ namespace PrintInvoice
         async Task<bool> CheckForUpdatesAsync()
         {
             var mgr = new UpdateManager(update_url);
+            if (!mgr.IsInstalled) return false; // インストーラーで入れていない環境では更新を確認しない
 
             // check for new version
             var newVersion = await mgr.CheckForUpdatesAsync();
@@ -623,7 +625,6 @@ namespace PrintInvoice
                         frm_sagawa3_cancel.user_name = Settings.Default.sagawa3_user_id;
                         frm_sagawa3_cancel.user_pass = Settings.Default.sagawa3_user_pass;
                         frm_sagawa3_cancel.printer_name = Settings.Default.printer_name_sagawa;
-                        frm_sagawa3.printer_tray_name = Settings.Default.printer_tray_name_sagawa;
                         frm_sagawa3_cancel.PrintComplete = (Common.InvoiceData invoice_data) =>
                         {
                             frm.add_log(invoice_data.id + ":" + invoice_data.ret_invoice_no);

@@ -1,0 +1,105 @@
+using BackOffice;
+using PrintInvoice.Properties;
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace PrintInvoice.Tests
+{
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+
+    /// <summary>
+    /// frmProvider をプログラムと同じように UI スレッドで起動し、設定をこのマシン（CUPS の PDF プリンター、
+    /// 窓口の代役のアカウント）に向ける。窓口の代役（stubs/portal）は .ci/run が先に起動しておく。
+    /// </summary>
+    public class AppFixture : IDisposable
+    {
+        public const string Printer = "PDF";
+        public static readonly string PrintedDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+        public frmProvider Form;
+
+        public AppFixture()
+        {
+            if (Environment.GetEnvironmentVariable("WEBVIEW2_HOST_RULES") == null)
+            {
+                Environment.SetEnvironmentVariable("WEBVIEW2_HOST_RULES",
+                    "MAP *.sagawa-exp.co.jp 127.0.0.1:8443, MAP *.kuronekoyamato.co.jp 127.0.0.1:8443, MAP ajax.googleapis.com 127.0.0.1:8443");
+            }
+            Settings s = Settings.Default;
+            s.IsUpgraded = true;
+            s.IsWizardExecuted = true;
+            s.sagawa3_user_id = s.yamato_user_id = "test-user";
+            s.sagawa3_user_pass = s.yamato_user_pass = "test-pass";
+            s.printer_name_sagawa = s.printer_name_picking_list = s.printer_name_yamato = s.printer_name_yamato_nekopos = Printer;
+            s.printer_tray_name_sagawa = s.printer_tray_name_picking_list = "";
+            s.Save();
+
+            var ready = new ManualResetEventSlim();
+            var ui = new Thread(() =>
+            {
+                Form = new frmProvider();
+                Form.Load += (o, e) => ready.Set();
+                Application.Run(Form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            Assert.True(ready.Wait(TimeSpan.FromSeconds(60)), "frmProvider did not start");
+            Assert.True(Wait(() => Ui(() => Form.log_ary.Any(l => l.EndsWith("サーバー起動"))), 30));
+        }
+
+        public void Ui(Action a) => Form.Invoke(a);
+
+        public T Ui<T>(Func<T> f) => (T)Form.Invoke(f);
+
+        public BackOfficeClient Connect()
+        {
+            var client = new BackOfficeClient();
+            client.Connect("ws://127.0.0.1:2020", TimeSpan.FromSeconds(30));
+            return client;
+        }
+
+        public static string PortalGet(string path)
+        {
+            using (var web = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                return web.DownloadString("http://127.0.0.1:8080" + path);
+            }
+        }
+
+        /// <summary>since より後に印刷された PDF（cups-pdf が書き終えたもの）を count 個になるまで待つ</summary>
+        public static string[] WaitPrinted(DateTime since, int count, int seconds = 60)
+        {
+            string[] files = new string[0];
+            Wait(() => (files = Printed(since)).Length >= count, seconds);
+            return files;
+        }
+
+        public static string[] Printed(DateTime since) =>
+            Directory.Exists(PrintedDir)
+                ? Directory.GetFiles(PrintedDir, "*.pdf").Where(f => File.GetLastWriteTime(f) > since).OrderBy(File.GetLastWriteTime).ToArray()
+                : new string[0];
+
+        public static bool Wait(Func<bool> done, int seconds)
+        {
+            var limit = DateTime.Now.AddSeconds(seconds);
+            while (!done())
+            {
+                if (DateTime.Now > limit) return false;
+                Thread.Sleep(200);
+            }
+            return true;
+        }
+
+        public void Dispose()
+        {
+            try { Ui(() => Form.Close()); } catch (Exception) { }
+        }
+    }
+}

@@ -1,0 +1,225 @@
+using BackOffice;
+using Common;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using Xunit;
+
+namespace PrintInvoice.Tests
+{
+    /// <summary>
+    /// ヤマト B2 の送り状: すぐ発行、B2 に保存、保存分をまとめて発行。frmProvider に命令を送り、返信・印刷・
+    /// 窓口の代役（stubs/portal）が受け取った内容を見る。
+    /// </summary>
+    [Collection("app")]
+    public class YamatoTests
+    {
+        private const string mail = "ヤマトメール便";
+        private const string takuhai = "ヤマト運輸";
+        private static readonly TimeSpan job_timeout = TimeSpan.FromSeconds(180);
+        private static readonly Random random = new Random();
+        private readonly AppFixture app;
+
+        public YamatoTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        // 代役の窓口は送り状を検索キー（注文番号）で見分けるので、実行ごとに違う番号にする
+        private static InvoiceData invoice(string id, string delivery, string payment = "クレジットカード", string save = "0")
+        {
+            return new InvoiceData
+            {
+                id = id + "-" + random.Next(100000),
+                yubin = "1000005",
+                ken_name = "東京都",
+                shikugun = "千代田区",
+                tyomei = "丸の内1-1-1",
+                bilname = "サンプルハイツ101号",
+                name1 = "山田太郎",
+                name2 = "ヤマダタロウ",
+                tel_no = "0312345678",
+                delivery_method_name = delivery,
+                payment_method_name = payment,
+                total = "1000",
+                total_intax = "1100",
+                delivery_date = "0000-00-00",
+                delivery_time = "0",
+                save_b2_issue = save,
+            };
+        }
+
+        private static InvoiceListData batch(string pos, params InvoiceData[] invoices)
+        {
+            return new InvoiceListData
+            {
+                delivery_name = invoices[0].delivery_method_name,
+                payment_name = invoices[0].payment_method_name,
+                nekopos_print_pos = pos,
+                invoice_list_data = invoices.ToList(),
+            };
+        }
+
+        // 命令を送り、invoice ごとの返信を invoice の順に並べて返す
+        private static List<JObject> send(BackOfficeClient client, string command, string reply, InvoiceListData list)
+        {
+            client.Send(command, list);
+            var replies = list.invoice_list_data.Select(_ =>
+            {
+                Reply r = client.WaitReply(reply, job_timeout);
+                Assert.NotNull(r);
+                return JObject.Parse(r.message);
+            }).ToList();
+            return list.invoice_list_data.Select(d => replies.Single(r => (string)r["id"] == d.id)).ToList();
+        }
+
+        private static JObject portal()
+        {
+            return JObject.Parse(AppFixture.PortalGet("/_stub/yamato"));
+        }
+
+        private static JObject shipment(InvoiceData d, string list = "issued")
+        {
+            return portal()[list].Cast<JObject>().SingleOrDefault(s => (string)s["search_key1"] == d.id);
+        }
+
+        private static string hyphenated(JObject label)
+        {
+            string no = (string)label["tracking_no"];
+            return no.Substring(0, 4) + "-" + no.Substring(4, 4) + "-" + no.Substring(8);
+        }
+
+        private static JObject print_of(JObject label)
+        {
+            return portal()["prints"].Cast<JObject>().Last(p => p["tracking_nos"].Values<string>().Contains((string)label["tracking_no"]));
+        }
+
+        private static int pages(string pdf)
+        {
+            var p = Process.Start(new ProcessStartInfo("pdfinfo", "\"" + pdf + "\"") { RedirectStandardOutput = true, UseShellExecute = false });
+            string info = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return int.Parse(info.Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
+        }
+
+        [Fact]
+        public void IssueNowPrintsEachLabelWithThePortalsNumber()
+        {
+            var cod = invoice("YM-COD", takuhai, "代金引換");
+            cod.total = "12000";
+            cod.total_intax = "13200";
+            cod.delivery_date = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd");
+            cod.delivery_time = "812";
+            var plain = invoice("YM-COD2", takuhai, "代金引換");
+            DateTime since = DateTime.Now;
+
+            List<JObject> replies;
+            using (var client = app.Connect())
+            {
+                replies = send(client, "print_yamato_collect_invoice", "print_yamato_collect_invoice_completed", batch("", cod, plain));
+            }
+
+            Assert.Equal(hyphenated(shipment(cod)), (string)replies[0]["ret_invoice_no"]);
+            Assert.Equal(hyphenated(shipment(plain)), (string)replies[1]["ret_invoice_no"]);
+            Assert.NotEqual(replies[0]["ret_invoice_no"], replies[1]["ret_invoice_no"]);
+            Assert.Equal(2, AppFixture.WaitPrinted(since, 2).Length);
+
+            JObject l = shipment(cod);
+            Assert.Equal(new[] { "2", "13200", "1200", DateTime.Today.AddDays(3).ToString("yyyy/MM/dd"), "0812", "1" },
+                new[] { "service_type", "amount", "tax_amount", "delivery_date", "delivery_time" }.Select(k => (string)l[k])
+                    .Append((string)print_of(l)["multi_paper_flg"]));
+            l = shipment(plain);
+            Assert.Equal(new[] { "1100", "100", "", "0000" }, new[] { "amount", "tax_amount", "delivery_date", "delivery_time" }.Select(k => (string)l[k]));
+        }
+
+        [Fact]
+        public void SaveRegistersOnB2WithoutALabel()
+        {
+            var first = invoice("YM-SAVE-1", takuhai, save: "1");
+            var second = invoice("YM-SAVE-2", takuhai, save: "1");
+            DateTime since = DateTime.Now;
+
+            List<JObject> replies;
+            using (var client = app.Connect())
+            {
+                replies = send(client, "print_yamato_takuhai_invoice", "print_yamato_takuhai_invoice_completed", batch("", first, second));
+            }
+
+            Assert.All(replies, r => Assert.Null((string)r["ret_invoice_no"]));
+            Assert.Equal(new[] { "0", "0" }, new[] { first, second }.Select(d => (string)shipment(d, "saved")["service_type"]));
+            Assert.Null(shipment(first));
+            Assert.Empty(AppFixture.Printed(since));
+        }
+
+        [Fact]
+        public void SavedBatchPrintsEveryOrderWithItsNumber()
+        {
+            var first = invoice("YM-BATCH-1", mail, save: "1");
+            var second = invoice("YM-BATCH-2", mail, save: "1");
+            using (var client = app.Connect())
+            {
+                send(client, "print_yamato_invoice", "print_yamato_invoice_completed", batch("2", first, second));
+                Assert.NotNull(shipment(second, "saved"));
+                DateTime since = DateTime.Now;
+
+                client.Send("print_yamato_saved_invoice", batch("2", first, second));
+                Reply r = client.WaitReply("print_yamato_save_invoice_ary_completed", job_timeout);
+                Assert.NotNull(r);
+                var numbers = JArray.Parse(r.message).ToDictionary(d => (string)d["id"], d => (string)d["ret_invoice_no"]);
+                Assert.Equal(new[] { first.id, second.id }, numbers.Keys.OrderBy(k => k));
+                Assert.Equal(hyphenated(shipment(first)), numbers[first.id]);
+                Assert.Equal(hyphenated(shipment(second)), numbers[second.id]);
+
+                string[] printed = AppFixture.WaitPrinted(since, 1);
+                Assert.Single(printed);
+                Assert.Equal(2, pages(printed[0]));
+            }
+            Assert.Null(shipment(first, "saved"));
+            Assert.True((bool)shipment(first)["from_saved"]);
+            Assert.Equal("7", (string)shipment(second)["service_type"]);
+            Assert.Equal(new[] { 2, 3, 4, 5, 6 }, print_of(shipment(first))["positions"].Values<int>());
+        }
+
+        [Fact]
+        public void FormGetsTimeSlotNotesAndNekoposPosition()
+        {
+            var late = invoice("YM-RULE-LATE", takuhai, "後払い", "1");
+            late.delivery_date = "2031-02-03";
+            late.delivery_time = "2021";
+            late.is_need_contact = "1";
+            late.is_takuhai_box = "1";
+            late.is_fragile = "1";
+            late.original_order_name = "佐藤";
+            var noon = invoice("YM-RULE-NOON", takuhai, save: "1");
+            noon.delivery_date = "2031-02-04";
+            noon.delivery_time = "1214";
+            noon.is_takuhai_box = "2";
+            noon.is_eigyousyodome = "1";
+            var odd = invoice("YM-RULE-ODD", takuhai, save: "1");
+            odd.delivery_time = "1719";
+            var neko = invoice("YM-RULE-NEKO", mail, "後払い");
+            neko.is_need_contact = "1";
+            neko.is_eigyousyodome = "1";
+
+            using (var client = app.Connect())
+            {
+                send(client, "print_yamato_takuhai_invoice", "print_yamato_takuhai_invoice_completed", batch("", late, noon, odd));
+                send(client, "print_yamato_invoice", "print_yamato_invoice_completed", batch("4", neko));
+            }
+
+            JObject s = shipment(late, "saved");
+            Assert.Equal(new[] { "2031/02/03", "1921", "【転送禁止、営業所受け渡し禁止】,配達前要連絡,宅配BOXお届希望", "ワレ物注意", "【佐藤様ご依頼分】" },
+                new[] { "delivery_date", "delivery_time", "note", "handling_information1", "consignee_department1" }.Select(k => (string)s[k]));
+            s = shipment(noon, "saved");
+            Assert.Equal(new[] { "2031/02/04", "1416", "不在時宅配BOX,商品営業所止め", "", "" },
+                new[] { "delivery_date", "delivery_time", "note", "handling_information1", "consignee_department1" }.Select(k => (string)s[k]));
+            Assert.Equal(new[] { "", "0000" }, new[] { "delivery_date", "delivery_time" }.Select(k => (string)shipment(odd, "saved")[k]));
+
+            s = shipment(neko);
+            Assert.Equal(new[] { "7", "配達前要連絡,商品営業所止め", "order_no" }, new[] { "service_type", "note", "search_key_title1" }.Select(k => (string)s[k]));
+            Assert.Equal(new[] { 4, 5, 6 }, print_of(s)["positions"].Values<int>());
+        }
+    }
+}
