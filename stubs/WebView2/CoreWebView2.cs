@@ -161,8 +161,12 @@ namespace Microsoft.Web.WebView2.Core
         {
             get
             {
-                var task = Task.Run(() => _page.Client.SendAsync("Target.getTargetInfo", null, true, null));
-                if (task.Wait(5000) && task.Result is JsonElement r) _title = r.GetProperty("targetInfo").GetProperty("title").GetString();
+                try
+                {
+                    var task = Task.Run(() => _page.Client.SendAsync("Target.getTargetInfo", null, true, null));
+                    if (task.Wait(5000) && task.Result is JsonElement r) _title = r.GetProperty("targetInfo").GetProperty("title").GetString();
+                }
+                catch (Exception) { }
                 return _title;
             }
         }
