@@ -15,6 +15,7 @@ using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace BackOffice
 {
@@ -36,7 +37,8 @@ namespace BackOffice
 
         public void Connect(string url, TimeSpan timeout)
         {
-            _ws.ConnectAsync(new Uri(url), CancellationToken.None).Wait(timeout);
+            // 呼び出し元の同期コンテキストに戻らないよう、スレッドプールで待つ
+            Task.Run(() => _ws.ConnectAsync(new Uri(url), CancellationToken.None)).Wait(timeout);
             new Thread(receive_loop) { IsBackground = true }.Start();
             var limit = DateTime.Now + timeout;
             lock (_replies)
@@ -55,7 +57,7 @@ namespace BackOffice
             string outer = JsonConvert.SerializeObject(new { command = "secure_data", message = aes(inner, true) });
             lock (_ws)
             {
-                _ws.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(outer)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                Task.Run(() => _ws.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(outer)), WebSocketMessageType.Text, true, CancellationToken.None)).Wait();
             }
         }
 
@@ -165,7 +167,7 @@ namespace BackOffice
         {
             try
             {
-                _ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait(2000);
+                Task.Run(() => _ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None)).Wait(2000);
             }
             catch (Exception)
             {

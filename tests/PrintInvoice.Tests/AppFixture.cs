@@ -1,6 +1,7 @@
 using BackOffice;
 using PrintInvoice.Properties;
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -40,9 +41,11 @@ namespace PrintInvoice.Tests
             s.printer_tray_name_sagawa = s.printer_tray_name_picking_list = "";
             s.Save();
 
+            Velopack.VelopackApp.Build().Run(); // Program.Main と同じく、更新フックを先に走らせる
             var ready = new ManualResetEventSlim();
             var ui = new Thread(() =>
             {
+                Application.ThreadException += (o, e) => Console.WriteLine(e.Exception);
                 Form = new frmProvider();
                 Form.Load += (o, e) => ready.Set();
                 Application.Run(Form);
@@ -51,7 +54,7 @@ namespace PrintInvoice.Tests
             ui.IsBackground = true;
             ui.Start();
             Assert.True(ready.Wait(TimeSpan.FromSeconds(60)), "frmProvider did not start");
-            Assert.True(Wait(() => Ui(() => Form.log_ary.Any(l => l.EndsWith("サーバー起動"))), 30));
+            Assert.True(Wait(() => Ui(() => Form.log_ary.Any(l => l.EndsWith("サーバー起動"))), 30), string.Join("\n", Ui(() => Form.log_ary.ToArray())));
         }
 
         public void Ui(Action a) => Form.Invoke(a);
@@ -61,7 +64,14 @@ namespace PrintInvoice.Tests
         public BackOfficeClient Connect()
         {
             var client = new BackOfficeClient();
-            client.Connect("ws://127.0.0.1:2020", TimeSpan.FromSeconds(30));
+            try
+            {
+                client.Connect("ws://127.0.0.1:2020", TimeSpan.FromSeconds(30));
+            }
+            catch (TimeoutException)
+            {
+                throw new TimeoutException(string.Join("\n", Ui(() => Form.log_ary.ToArray())));
+            }
             return client;
         }
 
@@ -77,8 +87,16 @@ namespace PrintInvoice.Tests
         public static string[] WaitPrinted(DateTime since, int count, int seconds = 60)
         {
             string[] files = new string[0];
-            Wait(() => (files = Printed(since)).Length >= count, seconds);
+            Wait(() => (files = Printed(since)).Length >= count && Run("lpstat", "-o") == "", seconds);
             return files;
+        }
+
+        public static string Run(string file, string args)
+        {
+            var p = Process.Start(new ProcessStartInfo(file, args) { RedirectStandardOutput = true, UseShellExecute = false });
+            string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return output;
         }
 
         public static string[] Printed(DateTime since) =>

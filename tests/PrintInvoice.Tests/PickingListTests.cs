@@ -2,7 +2,6 @@ using Common;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using Xunit;
 
@@ -42,9 +41,7 @@ namespace PrintInvoice.Tests
 
         private static int pages(string pdf)
         {
-            var p = Process.Start(new ProcessStartInfo("pdfinfo", "\"" + pdf + "\"") { RedirectStandardOutput = true, UseShellExecute = false });
-            string info = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
+            string info = AppFixture.Run("pdfinfo", "\"" + pdf + "\"");
             return int.Parse(info.Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
         }
 
