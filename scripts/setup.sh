@@ -2,7 +2,7 @@
 # Installs from Debian what building, running and testing need on Linux, and starts the CUPS PDF printer.
 set -eu
 export DEBIAN_FRONTEND=noninteractive
-pkgs="mono-complete libgdiplus xvfb xauth chromium fonts-ipaexfont-gothic cups printer-driver-cups-pdf poppler-utils"
+pkgs="mono-complete libgdiplus xvfb xauth chromium fonts-ipaexfont-gothic cups printer-driver-cups-pdf poppler-utils curl openssl"
 command -v node >/dev/null 2>&1 || pkgs="$pkgs nodejs npm"
 missing=""
 for p in $pkgs; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done

@@ -91,6 +91,12 @@ namespace PrintInvoice.Tests
             return files;
         }
 
+        public static int Pages(string pdf)
+        {
+            string info = Run("pdfinfo", "\"" + pdf + "\"");
+            return int.Parse(info.Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
+        }
+
         public static string Run(string file, string args)
         {
             var p = Process.Start(new ProcessStartInfo(file, args) { RedirectStandardOutput = true, UseShellExecute = false });

@@ -39,12 +39,6 @@ namespace PrintInvoice.Tests
             };
         }
 
-        private static int pages(string pdf)
-        {
-            string info = AppFixture.Run("pdfinfo", "\"" + pdf + "\"");
-            return int.Parse(info.Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
-        }
-
         [Fact]
         public void PickingListIsPrintedAndReported()
         {
@@ -58,7 +52,7 @@ namespace PrintInvoice.Tests
             }
             string[] printed = AppFixture.WaitPrinted(since, 1);
             Assert.Single(printed);
-            Assert.Equal(1, pages(printed[0]));
+            Assert.Equal(1, AppFixture.Pages(printed[0]));
         }
 
         [Fact]
@@ -72,7 +66,7 @@ namespace PrintInvoice.Tests
             }
             string[] printed = AppFixture.WaitPrinted(since, 1);
             Assert.Single(printed);
-            Assert.Equal(2, pages(printed[0]));
+            Assert.Equal(2, AppFixture.Pages(printed[0]));
         }
     }
 }

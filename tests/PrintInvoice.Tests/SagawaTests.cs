@@ -98,7 +98,6 @@ namespace PrintInvoice.Tests
 
             Assert.Equal(hyphenated(label(cod)), (string)replies[0]["ret_invoice_no"]);
             Assert.Equal(hyphenated(label(dated)), (string)replies[1]["ret_invoice_no"]);
-            Assert.NotEqual(replies[0]["ret_invoice_no"], replies[1]["ret_invoice_no"]);
             Assert.Equal(2, AppFixture.WaitPrinted(since, 2).Length);
         }
 

@@ -3,7 +3,6 @@ using Common;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using Xunit;
 
@@ -96,14 +95,6 @@ namespace PrintInvoice.Tests
             return portal()["prints"].Cast<JObject>().Last(p => p["tracking_nos"].Values<string>().Contains((string)label["tracking_no"]));
         }
 
-        private static int pages(string pdf)
-        {
-            var p = Process.Start(new ProcessStartInfo("pdfinfo", "\"" + pdf + "\"") { RedirectStandardOutput = true, UseShellExecute = false });
-            string info = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-            return int.Parse(info.Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
-        }
-
         [Fact]
         public void IssueNowPrintsEachLabelWithThePortalsNumber()
         {
@@ -123,7 +114,7 @@ namespace PrintInvoice.Tests
 
             Assert.Equal(hyphenated(shipment(cod)), (string)replies[0]["ret_invoice_no"]);
             Assert.Equal(hyphenated(shipment(plain)), (string)replies[1]["ret_invoice_no"]);
-            Assert.NotEqual(replies[0]["ret_invoice_no"], replies[1]["ret_invoice_no"]);
+            Assert.NotEqual((string)replies[0]["ret_invoice_no"], (string)replies[1]["ret_invoice_no"]);
             Assert.Equal(2, AppFixture.WaitPrinted(since, 2).Length);
 
             JObject l = shipment(cod);
@@ -174,7 +165,7 @@ namespace PrintInvoice.Tests
 
                 string[] printed = AppFixture.WaitPrinted(since, 1);
                 Assert.Single(printed);
-                Assert.Equal(2, pages(printed[0]));
+                Assert.Equal(2, AppFixture.Pages(printed[0]));
             }
             Assert.Null(shipment(first, "saved"));
             Assert.True((bool)shipment(first)["from_saved"]);
