@@ -1,6 +1,9 @@
 using BackOffice;
+using Common;
+using Newtonsoft.Json.Linq;
 using PrintInvoice.Properties;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -74,6 +77,22 @@ namespace PrintInvoice.Tests
             }
             return client;
         }
+
+        // 命令を送り、invoice ごとの返信（reply）を invoice の順に並べて返す
+        public static List<JObject> SendInvoices(BackOfficeClient client, string command, string reply, InvoiceListData list)
+        {
+            client.Send(command, list);
+            var replies = list.invoice_list_data.Select(_ =>
+            {
+                Reply r = client.WaitReply(reply, TimeSpan.FromSeconds(180));
+                Assert.NotNull(r);
+                return JObject.Parse(r.message);
+            }).ToList();
+            return list.invoice_list_data.Select(d => replies.Single(r => (string)r["id"] == d.id)).ToList();
+        }
+
+        // 窓口の代役が発行した 12 桁の番号を、返信の ret_invoice_no と同じ ####-####-#### にする
+        public static string Hyphenated(string no) => no.Substring(0, 4) + "-" + no.Substring(4, 4) + "-" + no.Substring(8);
 
         public static string PortalGet(string path)
         {

@@ -61,23 +61,9 @@ namespace PrintInvoice.Tests
             return portal()[list].Cast<JObject>().SingleOrDefault(l => (string)l["otdkSkTel"] == d.tel_no);
         }
 
-        private static string hyphenated(JObject label)
-        {
-            string no = (string)label["toiOkjNo"];
-            return no.Substring(0, 4) + "-" + no.Substring(4, 4) + "-" + no.Substring(8);
-        }
-
-        // 返信を invoice の順に並べて返す
         private static List<JObject> print(BackOfficeClient client, params InvoiceData[] invoices)
         {
-            client.Send("print_sagawa_invoice", batch(invoices));
-            var replies = invoices.Select(_ =>
-            {
-                Reply r = client.WaitReply("print_sagawa_invoice_completed", job_timeout);
-                Assert.NotNull(r);
-                return JObject.Parse(r.message);
-            }).ToList();
-            return invoices.Select(d => replies.Single(r => (string)r["id"] == d.id)).ToList();
+            return AppFixture.SendInvoices(client, "print_sagawa_invoice", "print_sagawa_invoice_completed", batch(invoices));
         }
 
         [Fact]
@@ -96,8 +82,8 @@ namespace PrintInvoice.Tests
                 replies = print(client, cod, dated);
             }
 
-            Assert.Equal(hyphenated(label(cod)), (string)replies[0]["ret_invoice_no"]);
-            Assert.Equal(hyphenated(label(dated)), (string)replies[1]["ret_invoice_no"]);
+            Assert.Equal(AppFixture.Hyphenated((string)label(cod)["toiOkjNo"]), (string)replies[0]["ret_invoice_no"]);
+            Assert.Equal(AppFixture.Hyphenated((string)label(dated)["toiOkjNo"]), (string)replies[1]["ret_invoice_no"]);
             Assert.Equal(2, AppFixture.WaitPrinted(since, 2).Length);
         }
 
@@ -159,8 +145,8 @@ namespace PrintInvoice.Tests
             }
             Assert.Null(label(first));
             Assert.Null(label(second));
-            Assert.Equal(first.src_invoice_no, hyphenated(label(first, "deleted")));
-            Assert.Equal(second.src_invoice_no, hyphenated(label(second, "deleted")));
+            Assert.Equal(first.src_invoice_no, AppFixture.Hyphenated((string)label(first, "deleted")["toiOkjNo"]));
+            Assert.Equal(second.src_invoice_no, AppFixture.Hyphenated((string)label(second, "deleted")["toiOkjNo"]));
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace PrintInvoice.Tests
         [Theory]
         [InlineData("test-pass", true, "ログインに成功しました")]
         [InlineData("wrong-pass", false, "ログインに失敗しました")]
-        public void Wizard_login_check_reports_the_portal_answer(string pass, bool expected, string message)
+        public void WizardLoginCheckReportsThePortalAnswer(string pass, bool expected, string message)
         {
             FrmWizard wizard = app.Ui(() =>
             {
@@ -42,7 +42,7 @@ namespace PrintInvoice.Tests
         }
 
         [Fact]
-        public void Setting_dialog_lists_printers_and_stores_on_OK_only()
+        public void SettingDialogListsPrintersAndStoresOnOkOnly()
         {
             string old_id = app.Ui(() => Settings.Default.yamato_user_id);
             try

@@ -61,19 +61,6 @@ namespace PrintInvoice.Tests
             };
         }
 
-        // 命令を送り、invoice ごとの返信を invoice の順に並べて返す
-        private static List<JObject> send(BackOfficeClient client, string command, string reply, InvoiceListData list)
-        {
-            client.Send(command, list);
-            var replies = list.invoice_list_data.Select(_ =>
-            {
-                Reply r = client.WaitReply(reply, job_timeout);
-                Assert.NotNull(r);
-                return JObject.Parse(r.message);
-            }).ToList();
-            return list.invoice_list_data.Select(d => replies.Single(r => (string)r["id"] == d.id)).ToList();
-        }
-
         private static JObject portal()
         {
             return JObject.Parse(AppFixture.PortalGet("/_stub/yamato"));
@@ -82,12 +69,6 @@ namespace PrintInvoice.Tests
         private static JObject shipment(InvoiceData d, string list = "issued")
         {
             return portal()[list].Cast<JObject>().SingleOrDefault(s => (string)s["search_key1"] == d.id);
-        }
-
-        private static string hyphenated(JObject label)
-        {
-            string no = (string)label["tracking_no"];
-            return no.Substring(0, 4) + "-" + no.Substring(4, 4) + "-" + no.Substring(8);
         }
 
         private static JObject print_of(JObject label)
@@ -109,11 +90,11 @@ namespace PrintInvoice.Tests
             List<JObject> replies;
             using (var client = app.Connect())
             {
-                replies = send(client, "print_yamato_collect_invoice", "print_yamato_collect_invoice_completed", batch("", cod, plain));
+                replies = AppFixture.SendInvoices(client, "print_yamato_collect_invoice", "print_yamato_collect_invoice_completed", batch("", cod, plain));
             }
 
-            Assert.Equal(hyphenated(shipment(cod)), (string)replies[0]["ret_invoice_no"]);
-            Assert.Equal(hyphenated(shipment(plain)), (string)replies[1]["ret_invoice_no"]);
+            Assert.Equal(AppFixture.Hyphenated((string)shipment(cod)["tracking_no"]), (string)replies[0]["ret_invoice_no"]);
+            Assert.Equal(AppFixture.Hyphenated((string)shipment(plain)["tracking_no"]), (string)replies[1]["ret_invoice_no"]);
             Assert.NotEqual((string)replies[0]["ret_invoice_no"], (string)replies[1]["ret_invoice_no"]);
             Assert.Equal(2, AppFixture.WaitPrinted(since, 2).Length);
 
@@ -135,7 +116,7 @@ namespace PrintInvoice.Tests
             List<JObject> replies;
             using (var client = app.Connect())
             {
-                replies = send(client, "print_yamato_takuhai_invoice", "print_yamato_takuhai_invoice_completed", batch("", first, second));
+                replies = AppFixture.SendInvoices(client, "print_yamato_takuhai_invoice", "print_yamato_takuhai_invoice_completed", batch("", first, second));
             }
 
             Assert.All(replies, r => Assert.Null((string)r["ret_invoice_no"]));
@@ -151,7 +132,7 @@ namespace PrintInvoice.Tests
             var second = invoice("YM-BATCH-2", mail, save: "1");
             using (var client = app.Connect())
             {
-                send(client, "print_yamato_invoice", "print_yamato_invoice_completed", batch("2", first, second));
+                AppFixture.SendInvoices(client, "print_yamato_invoice", "print_yamato_invoice_completed", batch("2", first, second));
                 Assert.NotNull(shipment(second, "saved"));
                 DateTime since = DateTime.Now;
 
@@ -160,8 +141,8 @@ namespace PrintInvoice.Tests
                 Assert.NotNull(r);
                 var numbers = JArray.Parse(r.message).ToDictionary(d => (string)d["id"], d => (string)d["ret_invoice_no"]);
                 Assert.Equal(new[] { first.id, second.id }, numbers.Keys.OrderBy(k => k));
-                Assert.Equal(hyphenated(shipment(first)), numbers[first.id]);
-                Assert.Equal(hyphenated(shipment(second)), numbers[second.id]);
+                Assert.Equal(AppFixture.Hyphenated((string)shipment(first)["tracking_no"]), numbers[first.id]);
+                Assert.Equal(AppFixture.Hyphenated((string)shipment(second)["tracking_no"]), numbers[second.id]);
 
                 string[] printed = AppFixture.WaitPrinted(since, 1);
                 Assert.Single(printed);
@@ -196,8 +177,8 @@ namespace PrintInvoice.Tests
 
             using (var client = app.Connect())
             {
-                send(client, "print_yamato_takuhai_invoice", "print_yamato_takuhai_invoice_completed", batch("", late, noon, odd));
-                send(client, "print_yamato_invoice", "print_yamato_invoice_completed", batch("4", neko));
+                AppFixture.SendInvoices(client, "print_yamato_takuhai_invoice", "print_yamato_takuhai_invoice_completed", batch("", late, noon, odd));
+                AppFixture.SendInvoices(client, "print_yamato_invoice", "print_yamato_invoice_completed", batch("4", neko));
             }
 
             JObject s = shipment(late, "saved");
