@@ -124,7 +124,7 @@ namespace YamatoB2Wb
         /// so the backslashes added afterwards are not doubled; for example, it's becomes it\'s.
         /// Null and empty give "".
         /// </summary>
-        private static string EscapeJs(string value)
+        internal static string EscapeJs(string value)
         {
             if (string.IsNullOrEmpty(value))
             {

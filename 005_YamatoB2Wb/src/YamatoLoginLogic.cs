@@ -53,18 +53,6 @@ namespace YamatoB2Wb
             }
         }
 
-        /// <summary>
-        /// シングルクォートの JS 文字列に埋め込めるようにする
-        /// </summary>
-        private static string EscapeJs(string value)
-        {
-            if (string.IsNullOrEmpty(value))
-            {
-                return "";
-            }
-            return value.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
-        }
-
         private async Task ProcessStart()
         {
             // メニューが表示中ならセッションが生きているので、そのまま終了
@@ -113,8 +101,8 @@ if ( typeof _yamato_login_leave == 'undefined' &&
     correct = true;
   }
   else if ( login_id != null && login_pass != null && login_btn != null ) {
-    login_id.value = '" + EscapeJs(_frm.user_name) + @"';
-    login_pass.value = '" + EscapeJs(_frm.user_pass) + @"';
+    login_id.value = '" + FrmYamatoB2Wb.EscapeJs(_frm.user_name) + @"';
+    login_pass.value = '" + FrmYamatoB2Wb.EscapeJs(_frm.user_pass) + @"';
     login_btn.click();
     correct = true;
   }

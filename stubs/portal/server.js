@@ -13,16 +13,8 @@ const { execFileSync } = require('child_process');
 
 const HTTPS_PORT = parseInt(process.env.PORTAL_HTTPS_PORT || '8443', 10);
 const HTTP_PORT = parseInt(process.env.PORTAL_HTTP_PORT || '8080', 10);
+const sides = { sagawa: require('./sagawa'), yamato: require('./yamato') };
 const JQUERY = path.join(__dirname, '..', '..', 'node_modules', 'jquery', 'dist', 'jquery.min.js');
-
-function load(name) {
-  try {
-    return require('./' + name);
-  } catch (e) {
-    if (e.code === 'MODULE_NOT_FOUND' && String(e.message).includes(name)) return null;
-    throw e;
-  }
-}
 
 function handler(req, res) {
   const chunks = [];
@@ -50,19 +42,12 @@ function handler(req, res) {
 function dispatch(req, res, body, url, host) {
   const m = /^\/_stub\/(sagawa|yamato)$/.exec(url.pathname);
   if (req.method === 'GET' && m) {
-    const mod = load(m[1]);
     res.writeHead(200, { 'Content-Type': 'application/json; charset=utf-8' });
-    res.end(JSON.stringify(mod ? mod.state : null));
+    res.end(JSON.stringify(sides[m[1]].state));
     return true;
   }
-  if (host.endsWith('sagawa-exp.co.jp')) {
-    const mod = load('sagawa');
-    return mod ? mod.handle(req, res, body, url) : false;
-  }
-  if (host.endsWith('kuronekoyamato.co.jp')) {
-    const mod = load('yamato');
-    return mod ? mod.handle(req, res, body, url) : false;
-  }
+  if (host.endsWith('sagawa-exp.co.jp')) return sides.sagawa.handle(req, res, body, url);
+  if (host.endsWith('kuronekoyamato.co.jp')) return sides.yamato.handle(req, res, body, url);
   if (host === 'ajax.googleapis.com' && url.pathname === '/ajax/libs/jquery/2.1.1/jquery.min.js') {
     res.writeHead(200, { 'Content-Type': 'application/javascript', 'Access-Control-Allow-Origin': '*' });
     res.end(fs.readFileSync(JQUERY));
