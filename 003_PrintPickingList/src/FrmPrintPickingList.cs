@@ -396,7 +396,7 @@ function new_page() {{
 
     let shelf_code_str = '';
     
-    for(let ii = 0; ii < item.shelf_ary.length; ii++){{
+    for(let ii = 0; ii < item.shelf_ary?.length; ii++){{
         if( shelf_code_str != '' ){{
           shelf_code_str += '\n';
         }}

@@ -1441,7 +1441,7 @@ return _pdf_content;
                     // page is advanced before HasMorePages is computed below, so the last page
                     // sets it to false.
                     page++;
-                    pd_e.Graphics.DrawImage(pdf_image, 0, 0);
+                    pd_e.Graphics.DrawImage(pdf_image, 0, 0, new_witdh * 100f / resolution, new_height * 100f / resolution);
                 }
                 pd_e.HasMorePages = (page < _pdfDoc.PageCount);
             };
@@ -2051,7 +2051,7 @@ return _pdf_content;
 
 
                     page++;
-                    pd_e.Graphics.DrawImage(pdf_image, 0, 0);
+                    pd_e.Graphics.DrawImage(pdf_image, 0, 0, new_witdh * 100f / resolution, new_height * 100f / resolution);
                 }
                 pd_e.HasMorePages = (page < _pdfDoc.PageCount);
             };

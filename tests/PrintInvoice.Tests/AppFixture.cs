@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -114,6 +115,20 @@ namespace PrintInvoice.Tests
         {
             string info = Run("pdfinfo", "\"" + pdf + "\"");
             return int.Parse(info.Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
+        }
+
+        /// <summary>pdf の最初の画像の横方向の ppi（pdfimages -list の x-ppi 列）</summary>
+        public static int ImagePpi(string pdf)
+        {
+            string row = Run("pdfimages", "-list \"" + pdf + "\"").Split('\n')[2];
+            return int.Parse(row.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[12]);
+        }
+
+        /// <summary>送り状フォームが処理中（処理済み）の注文、または待ち行列の注文にその id があるか</summary>
+        public static bool Took(Form form, IEnumerable<InvoiceData> queue, string id)
+        {
+            var cur = (InvoiceData)form.GetType().GetField("cur_invoice_data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            return cur?.id == id || queue.Any(d => d.id == id);
         }
 
         public static string Run(string file, string args)

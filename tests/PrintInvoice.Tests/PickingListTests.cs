@@ -34,7 +34,7 @@ namespace PrintInvoice.Tests
                     goods_name = "商品" + i,
                     quantity = i + 1,
                     shelf_ary = i == 0 ? new List<Shelf> { new Shelf { shelf_code = "07-01-01" }, new Shelf { shelf_code = "07-01-02" } }
-                        : i == 1 ? new List<Shelf>() : new List<Shelf> { new Shelf { shelf_code = "08-02" } },
+                        : i == 1 ? new List<Shelf>() : i == 2 ? null : new List<Shelf> { new Shelf { shelf_code = "08-02" } },
                 }).ToList(),
             };
         }

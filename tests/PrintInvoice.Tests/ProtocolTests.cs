@@ -51,7 +51,7 @@ namespace PrintInvoice.Tests
             app.Ui(() =>
             {
                 Assert.Same(before, frmProvider.frm_sagawa3);
-                Assert.True(before == null || before.invoice_data_ary.All(d => d.id != "not-sagawa"));
+                Assert.True(before == null || !AppFixture.Took(before, before.invoice_data_ary, "not-sagawa"));
             });
         }
     }

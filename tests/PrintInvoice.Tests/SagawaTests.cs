@@ -159,7 +159,8 @@ namespace PrintInvoice.Tests
                 client.Send("cancel_sagawa_invoice", new InvoiceListData { delivery_name = "ヤマト運輸", invoice_list_data = new List<InvoiceData> { d } });
                 Assert.Null(client.WaitAny(c => true, TimeSpan.FromSeconds(5)));
             }
-            Assert.True(app.Ui(() => frmProvider.frm_sagawa3_cancel == null || frmProvider.frm_sagawa3_cancel.invoice_data_ary.All(q => q.id != d.id)));
+            var form = app.Ui(() => frmProvider.frm_sagawa3_cancel);
+            Assert.True(form == null || !app.Ui(() => AppFixture.Took(form, form.invoice_data_ary, d.id)));
         }
 
         // 窓口が配達営業所を引けない住所では送り状作成が進まない。スキップで print_sagawa_invoice_error が返る

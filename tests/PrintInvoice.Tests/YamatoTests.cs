@@ -96,7 +96,9 @@ namespace PrintInvoice.Tests
             Assert.Equal(AppFixture.Hyphenated((string)shipment(cod)["tracking_no"]), (string)replies[0]["ret_invoice_no"]);
             Assert.Equal(AppFixture.Hyphenated((string)shipment(plain)["tracking_no"]), (string)replies[1]["ret_invoice_no"]);
             Assert.NotEqual((string)replies[0]["ret_invoice_no"], (string)replies[1]["ret_invoice_no"]);
-            Assert.Equal(2, AppFixture.WaitPrinted(since, 2).Length);
+            string[] printed = AppFixture.WaitPrinted(since, 2);
+            Assert.Equal(2, printed.Length);
+            Assert.All(printed, f => Assert.InRange(AppFixture.ImagePpi(f), 295, 305)); // 300 dpi の送り状が実寸で置かれている
 
             JObject l = shipment(cod);
             Assert.Equal(new[] { "2", "13200", "1200", DateTime.Today.AddDays(3).ToString("yyyy/MM/dd"), "0812", "1" },
