@@ -27,6 +27,7 @@ namespace PrintInvoice.Tests
     {
         public const string Printer = "PDF";
         public static readonly string PrintedDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+        public static readonly Random Random = new Random();
         public frmProvider Form;
 
         public AppFixture()
@@ -90,6 +91,28 @@ namespace PrintInvoice.Tests
                 return JObject.Parse(r.message);
             }).ToList();
             return list.invoice_list_data.Select(d => replies.Single(r => (string)r["id"] == d.id)).ToList();
+        }
+
+        // 送り状の注文。窓口の代役が見分けられるよう、id に実行ごとに違う番号を付ける
+        public static InvoiceData Invoice(string id, string payment)
+        {
+            return new InvoiceData
+            {
+                id = id + "-" + Random.Next(100000),
+                yubin = "1000005",
+                ken_name = "東京都",
+                shikugun = "千代田区",
+                tyomei = "丸の内1-1-1",
+                bilname = "サンプルハイツ101号",
+                name1 = "山田太郎",
+                name2 = "ヤマダタロウ",
+                tel_no = "0312345678",
+                payment_method_name = payment,
+                total = "1000",
+                total_intax = "1100",
+                delivery_date = "0000-00-00",
+                delivery_time = "0",
+            };
         }
 
         // 窓口の代役が発行した 12 桁の番号を、返信の ret_invoice_no と同じ ####-####-#### にする

@@ -16,7 +16,6 @@ namespace PrintInvoice.Tests
     public class SagawaTests
     {
         private static readonly TimeSpan job_timeout = TimeSpan.FromSeconds(180);
-        private static readonly Random random = new Random();
         private readonly AppFixture app;
 
         public SagawaTests(AppFixture app)
@@ -27,23 +26,9 @@ namespace PrintInvoice.Tests
         // 代役の窓口は送り状を電話番号で見分けるので、実行ごとに違う番号にする
         private static InvoiceData invoice(string id, string payment = "クレジットカード")
         {
-            return new InvoiceData
-            {
-                id = id + "-" + random.Next(100000),
-                yubin = "1000005",
-                ken_name = "東京都",
-                shikugun = "千代田区",
-                tyomei = "丸の内1-1-1",
-                bilname = "サンプルハイツ101号",
-                name1 = "山田太郎",
-                name2 = "ヤマダタロウ",
-                tel_no = "090" + random.Next(10000000, 99999999),
-                payment_method_name = payment,
-                total = "1000",
-                total_intax = "1100",
-                delivery_date = "0000-00-00",
-                delivery_time = "0",
-            };
+            InvoiceData d = AppFixture.Invoice(id, payment);
+            d.tel_no = "090" + AppFixture.Random.Next(10000000, 99999999);
+            return d;
         }
 
         private static InvoiceListData batch(params InvoiceData[] invoices)

@@ -18,7 +18,6 @@ namespace PrintInvoice.Tests
         private const string mail = "ヤマトメール便";
         private const string takuhai = "ヤマト運輸";
         private static readonly TimeSpan job_timeout = TimeSpan.FromSeconds(180);
-        private static readonly Random random = new Random();
         private readonly AppFixture app;
 
         public YamatoTests(AppFixture app)
@@ -26,28 +25,13 @@ namespace PrintInvoice.Tests
             this.app = app;
         }
 
-        // 代役の窓口は送り状を検索キー（注文番号）で見分けるので、実行ごとに違う番号にする
+        // 代役の窓口は送り状を検索キー（注文番号）で見分ける。番号は実行ごとに違う（AppFixture.Invoice）
         private static InvoiceData invoice(string id, string delivery, string payment = "クレジットカード", string save = "0")
         {
-            return new InvoiceData
-            {
-                id = id + "-" + random.Next(100000),
-                yubin = "1000005",
-                ken_name = "東京都",
-                shikugun = "千代田区",
-                tyomei = "丸の内1-1-1",
-                bilname = "サンプルハイツ101号",
-                name1 = "山田太郎",
-                name2 = "ヤマダタロウ",
-                tel_no = "0312345678",
-                delivery_method_name = delivery,
-                payment_method_name = payment,
-                total = "1000",
-                total_intax = "1100",
-                delivery_date = "0000-00-00",
-                delivery_time = "0",
-                save_b2_issue = save,
-            };
+            InvoiceData d = AppFixture.Invoice(id, payment);
+            d.delivery_method_name = delivery;
+            d.save_b2_issue = save;
+            return d;
         }
 
         private static InvoiceListData batch(string pos, params InvoiceData[] invoices)
