@@ -16,12 +16,5 @@ if ! lpstat -r 2>/dev/null | grep -q "is running"; then
   /usr/sbin/cupsd
   for i in $(seq 1 20); do lpstat -r 2>/dev/null | grep -q "is running" && break; sleep 0.5; done
 fi
-# Mono prints a bitmap pixel per 1/100 inch whatever the printer's resolution, so the queue reports 100 dpi:
-# then the forms' page bitmaps, rendered at the printer's dpi, come out at their real size.
-ppd=$(mktemp --suffix=.ppd)
-sed -e 's/^\*DefaultResolution: .*/*DefaultResolution: 100dpi/' \
-    -e 's#^\*Resolution 150dpi/150 DPI#*Resolution 100dpi/100 DPI: "<</HWResolution[100 100]>>setpagedevice"\n&#' \
-    /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd > "$ppd"
-lpadmin -p PDF -v cups-pdf:/ -E -P "$ppd" 2>/dev/null
-rm -f "$ppd"
+lpadmin -p PDF -v cups-pdf:/ -E -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null
 cupsenable PDF; cupsaccept PDF

@@ -666,8 +666,8 @@ const {{ PDFDocument, rgb, StandardFonts }} = PDFLib;
                 int width = (int)(size.Width * dpi / 72);
                 int height = (int)(size.Height * dpi / 72);
 
-                // The bitmap is rendered at the same DPI, so DrawImage at 0,0 reproduces the page
-                // at its real size.
+                // The bitmap is rendered at the same DPI and drawn at its size in page units
+                // (1/100 inch), so the page prints at its real size.
                 using (var image = _pdfDoc.Render(page, width, height, (float)dpi, (float)dpi, true))
                 {
                     // Graphicsオブジェクトを取得
@@ -716,7 +716,7 @@ const {{ PDFDocument, rgb, StandardFonts }} = PDFLib;
                     // after the last page.
                     ++page;
 
-                    pd_e.Graphics.DrawImage(image, 0, 0);
+                    pd_e.Graphics.DrawImage(image, 0, 0, width * 100f / dpi, height * 100f / dpi);
                 }
 
                 pd_e.HasMorePages = page < _pdfDoc.PageCount;

@@ -1397,7 +1397,7 @@ return correct;
 					// the job.
 					page++;
 
-					pd_e.Graphics.DrawImage( img, 0, 0 );
+					pd_e.Graphics.DrawImage( img, 0, 0, width * 100f / dpi, height * 100f / dpi );
 				}
 
 				pd_e.HasMorePages = page < pdfDoc.PageCount;

@@ -141,11 +141,11 @@ namespace PrintInvoice.Tests
         }
 
         /// <summary>pdf の最初の画像の横方向の ppi（pdfimages -list の x-ppi 列）</summary>
-        public static int ImagePpi(string pdf)
-        {
-            string row = Run("pdfimages", "-list \"" + pdf + "\"").Split('\n')[2];
-            return int.Parse(row.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[12]);
-        }
+        /// <summary>印刷された各ページの画像の幅（インチ）: pdfimages -list の width / x-ppi</summary>
+        public static double[] ImageInches(string pdf) =>
+            Run("pdfimages", "-list \"" + pdf + "\"").Split('\n').Skip(2).Where(r => r.Trim() != "")
+                .Select(r => r.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                .Select(c => double.Parse(c[3]) / double.Parse(c[12])).ToArray();
 
         /// <summary>送り状フォームが処理中（処理済み）の注文、または待ち行列の注文にその id があるか</summary>
         public static bool Took(Form form, IEnumerable<InvoiceData> queue, string id)

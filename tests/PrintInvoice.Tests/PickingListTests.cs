@@ -53,6 +53,7 @@ namespace PrintInvoice.Tests
             string[] printed = AppFixture.WaitPrinted(since, 1);
             Assert.Single(printed);
             Assert.Equal(1, AppFixture.Pages(printed[0]));
+            Assert.All(AppFixture.ImageInches(printed[0]), w => Assert.InRange(w, 8.1, 8.4)); // A4 のページが実寸で置かれている
         }
 
         [Fact]
@@ -67,6 +68,7 @@ namespace PrintInvoice.Tests
             string[] printed = AppFixture.WaitPrinted(since, 1);
             Assert.Single(printed);
             Assert.Equal(2, AppFixture.Pages(printed[0]));
+            Assert.All(AppFixture.ImageInches(printed[0]), w => Assert.InRange(w, 8.1, 8.4)); // A4 のページが実寸で置かれている
         }
     }
 }

@@ -69,7 +69,9 @@ namespace PrintInvoice.Tests
 
             Assert.Equal(AppFixture.Hyphenated((string)label(cod)["toiOkjNo"]), (string)replies[0]["ret_invoice_no"]);
             Assert.Equal(AppFixture.Hyphenated((string)label(dated)["toiOkjNo"]), (string)replies[1]["ret_invoice_no"]);
-            Assert.Equal(2, AppFixture.WaitPrinted(since, 2).Length);
+            string[] printed = AppFixture.WaitPrinted(since, 2);
+            Assert.Equal(2, printed.Length);
+            Assert.All(printed, f => Assert.All(AppFixture.ImageInches(f), w => Assert.InRange(w, 4.9, 5.1))); // 5 インチ幅の送り状が実寸で置かれている
         }
 
         [Fact]

@@ -82,7 +82,7 @@ namespace PrintInvoice.Tests
             Assert.NotEqual((string)replies[0]["ret_invoice_no"], (string)replies[1]["ret_invoice_no"]);
             string[] printed = AppFixture.WaitPrinted(since, 2);
             Assert.Equal(2, printed.Length);
-            Assert.All(printed, f => Assert.InRange(AppFixture.ImagePpi(f), 295, 305)); // 300 dpi の送り状が実寸で置かれている
+            Assert.All(printed, f => Assert.All(AppFixture.ImageInches(f), w => Assert.InRange(w, 8.1, 8.4))); // A4 の送り状が実寸で置かれている
 
             JObject l = shipment(cod);
             Assert.Equal(new[] { "2", "13200", "1200", DateTime.Today.AddDays(3).ToString("yyyy/MM/dd"), "0812", "1" },
