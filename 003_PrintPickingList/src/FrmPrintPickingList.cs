@@ -15,8 +15,8 @@ namespace PrintPickingList
     public partial class FrmPrintPickingList : Form
     {
         /// <summary>
-        /// States of the timer-driven pipeline. Idle takes an order, OutputPickingListPdf builds
-        /// the PDF in WebView2, the web message moves on to PrintPickingListPdf, and
+        /// States of the timer-driven pipeline. Idle takes an order, OutputPickingListPdf starts
+        /// building the PDF in WebView2 and waits (Wait), the web message moves on to PrintPickingListPdf, and
         /// PrintPickingListPdf_Wait waits for EndPrint before going back to Idle.
         /// </summary>
         private enum EnmStatus
@@ -253,11 +253,25 @@ namespace PrintPickingList
 
         private async Task ProcessOutputPickingListPdf()
         {
+            // スクリプトは PDF を作り終える前に戻ることがあるので、WebMessageReceived が次へ進めるまで待つ
+            status = EnmStatus.Wait;
             await output_picking_list(cur_pickinglist_data);
         }
         private async Task ProcessPrintPickingListPdf()
         {
-            await PrintPdf(_pdf_file_path);
+            try
+            {
+                await PrintPdf(_pdf_file_path);
+            }
+            catch (Exception)
+            {
+                // 印刷を始められない（プリンター名が違うなど）と EndPrint は来ないので、ここで閉じて消し、エラーを返して次へ
+                _pdfDoc?.Dispose();
+                File.Delete(_pdf_file_path);
+                status = EnmStatus.Idle;
+                PrintError?.Invoke(cur_pickinglist_data);
+                return;
+            }
 
             status = EnmStatus.PrintPickingListPdf_Wait;
         }
@@ -294,8 +308,8 @@ namespace PrintPickingList
             // A4 in points is 595 by 842, and y counts up from the bottom. Drawing starts at 842 -
             // 30 = 812. Each detail row is as tall as its tallest wrapped column and at least 20.
             // For example, four shelf codes at a 13-point line height give a row 52 tall. A new
-            // page with a repeated header is added only when another row follows and less than 20
-            // points would remain above 40. Page numbers and the output time are drawn after every
+            // page with a repeated header is added only when another row follows and that row would
+            // not end above 40. Page numbers and the output time are drawn after every
             // page exists, so "n / total" knows the total.
             string js_output = $@"
  
@@ -373,6 +387,16 @@ drawLine(page, 545,  y + 30+ fontSize, 545, y + fontSize);       // 数量右
   return y;
 }}
 
+// 明細行の高さ（マイナス）: 明細行と同じく一番高い列で決まり、最低 20
+function row_height(item) {{
+  const shelf_code_str = (item.shelf_ary ?? []).map(shelf => shelf.shelf_code).join('\n');
+  return Math.min(-20,
+    drawWrappedText(null, shelf_code_str, 90, 0, {{maxWidth: 60}}),
+    drawWrappedText(null, item.goods_code ?? '', 150, 0, {{maxWidth: 80}}),
+    drawWrappedText(null, item.goods_name ?? '', 230, 0, {{maxWidth: 250}}),
+    drawWrappedText(null, String(item.quantity), 480, 0, {{maxWidth: 65, align:'center'}}));
+}}
+
 function new_page() {{
   let page = pdfDoc.addPage([PAGE_WIDTH, PAGE_HEIGHT]);
   let y = START_Y;
@@ -424,7 +448,7 @@ drawLine(page, 50, rowBottom, 545, rowBottom);     // 下
 
     y += y_inc;
 
-    if (index < pickingData.shipping_order_items.length - 1 && y - 20 < MIN_Y) {{
+    if (index < pickingData.shipping_order_items.length - 1 && y + row_height(pickingData.shipping_order_items[index + 1]) < MIN_Y) {{
         ({{page, y}} = new_page());
     }}
 
@@ -502,7 +526,7 @@ const dateStr = `出力日時: ${{
             // drawWrappedText breaks by character, so text with no spaces, such as Japanese, still
             // wraps. A '\n' forces a new line. A single character wider than maxWidth still gets a
             // line of its own. It returns minus the height used, at 4 points more than the font
-            // size per line. fontBold is the same font as the regular one.
+            // size per line. With a null page it only measures. fontBold is the same font as the regular one.
             string js_output_pdf = $@"
 
 (async function () {{
@@ -571,6 +595,7 @@ function drawWrappedText(page, text, x, y, options = {{}}) {{
   }}
 
   lines.forEach((lineText, idx) => {{
+    if (!page) return; // page がなければ高さを測るだけ
     const textWidth = selectedFont.widthOfTextAtSize(lineText, fontSize);
     let drawX = x;
 

@@ -259,7 +259,7 @@ document.getElementsByTagName('head')[0].appendChild(j);
 var correct = false;
 var link = $('a:contains(""送り状を発行する"")');
 
-if( document.readyState == 'complete' && link != null ) {
+if( document.readyState == 'complete' && link.length > 0 ) {
   correct = true;
 }
 
@@ -312,7 +312,7 @@ return correct;
 var correct = false;
 var link = $('a:contains(""送り状を発行する"")');
 
-if( document.readyState == 'complete' && link != null ) {
+if( document.readyState == 'complete' && link.length > 0 ) {
   correct = true;
 }
 
@@ -339,7 +339,7 @@ return correct;
 var correct = false;
 var button = $('button:contains(""送り状印刷一覧""):visible');
 
-if( document.readyState == 'complete' && button != null ) {
+if( document.readyState == 'complete' && button.length > 0 ) {
   correct = true;
 
   button.trigger('click');
@@ -450,7 +450,8 @@ return true;
             invoice_no = invoice_no.Replace("-", "");
 
             // Ticks the checkbox cell (col_2) of every row whose col_8 text contains the number.
-            // This is a substring match, so more than one row can be selected.
+            // This is a substring match, so more than one row can be selected. An empty number
+            // matches no row, and with no row ticked the step fails and is retried.
             string script = @"(function(){
 let vue = document.querySelector('.NSIIIP01D01').__vue__;
 var correct = false;
@@ -467,8 +468,11 @@ if( td_list.length < 1 ) {
 }
 
 
+let invoice_no = '" + HttpUtility.JavaScriptStringEncode(invoice_no) + @"';
+let selected = 0;
 td_list.each(function(){
-  if( $(this).text().indexOf('" + HttpUtility.JavaScriptStringEncode(invoice_no) + @"') >= 0 ){
+  if( invoice_no != '' && $(this).text().indexOf(invoice_no) >= 0 ){
+    selected++;
     let tr = $(this).closest('tr');
     let chk = tr.find('td[data-colid=\'col_2\']');
     
@@ -478,7 +482,7 @@ td_list.each(function(){
   }
 });
 
-return true;
+return selected > 0;
                 })();";
 
             var result = await _frm.webView21.CoreWebView2.ExecuteScriptAsync(script);
@@ -613,10 +617,15 @@ return true;
         }
 
         /// <summary>
-        /// Restarts the flow with the same cur_invoice_data. Nothing is dequeued again.
+        /// Restarts the flow with the same cur_invoice_data. Nothing is dequeued again, and with
+        /// no invoice taken yet there is nothing to restart.
         /// </summary>
         private void btnRetry_Click(object sender, EventArgs e)
         {
+            if (cur_invoice_data == null)
+            {
+                return;
+            }
             status = EnmStatus.StartProcess;
         }
 

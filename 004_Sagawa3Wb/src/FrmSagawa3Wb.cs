@@ -164,8 +164,8 @@ namespace Sagawa3Wb
 					postData = sr.ReadToEnd();
 				}
 
-				// POSTデータはフォームエンコードされた文字列なので、NameValueCollectionに展開する
-				NameValueCollection postCol = HttpUtility.ParseQueryString( HttpUtility.UrlDecode( postData ) );
+				// POSTデータはフォームエンコードされた文字列なので、NameValueCollectionに展開する（値は ParseQueryString が一度だけデコードする）
+				NameValueCollection postCol = HttpUtility.ParseQueryString( postData );
 
                 // btoa accepts only single-byte characters, so the PDF bytes are first turned into
                 // a one-char-per-byte string. Only a 200 response is posted back. On any other
@@ -999,7 +999,7 @@ yubin.data('tmp', '" + HttpUtility.JavaScriptStringEncode( yubin ) + @"');
 
      var input = input_ary[input_idx];
 
-     if( vue._self.$store.state.isTempStopFunctionKey ){
+     if( vue._self.$store.state.isTempStopFunctionKeys ){
 
        setTimeout(function(){
          recurse_proc(input_idx, step);
@@ -1546,7 +1546,7 @@ return correct;
 var correct = false;
 var link = $('a:contains(""送り状を発行する"")');
 
-if( document.readyState == 'complete' && link != null ) {
+if( document.readyState == 'complete' && link.length > 0 ) {
   correct = true;
 }
 
@@ -1589,6 +1589,13 @@ return correct;
         private void btnSkip_Click( object sender, EventArgs e )
         {
 			status = EnmStatus.Idle;
+
+			// 読み込んだ送り状の PDF は、印刷を待たずに飛ばしても閉じて消す（済んだものはそのまま）
+			this._pdfDoc?.Dispose();
+			if( this._pdf_file_path != null )
+			{
+				File.Delete( this._pdf_file_path );
+			}
 
 			this.Hide();
 

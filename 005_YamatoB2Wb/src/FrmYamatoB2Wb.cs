@@ -1147,7 +1147,7 @@ return correct;
                 string script = @"(function(){
 var correct = false;
 
-if ( !$(""#input_error_msg"").is(""visible"") ) {
+if ( !$(""#input_error_msg"").is("":visible"") ) {
   correct = true;
 console.log('ProcessInputForm_Check_2');
 }
@@ -1761,7 +1761,7 @@ return correct;
                 string script = @"(function(){
 var correct = false;
 
-if ( !$(""#input_error_msg"").is(""visible"") ) {
+if ( !$(""#input_error_msg"").is("":visible"") ) {
   correct = true;
 console.log('ProcessSaveIssue_InputForm_Check_2');
 }
@@ -2091,12 +2091,17 @@ return _pdf_content;
         }
 
         /// <summary>
-        /// Drops the current job. Idle lets the next tick take the next queued order while the form
+        /// Drops the current job; a saved batch is dropped with its list, so Idle does not start it
+        /// again. Idle lets the next tick take the next queued order while the form
         /// is hidden and the timer keeps running. PrintError receives cur_invoice_data, which can
         /// be null in the batch flow.
         /// </summary>
         private void btnSkip_Click(object sender, EventArgs e)
         {
+            if (status >= EnmStatus.StartPrintSavedIssue)
+            {
+                this.saved_issue_data_ary.Clear();
+            }
             status = EnmStatus.Idle;
             this.Hide();
 

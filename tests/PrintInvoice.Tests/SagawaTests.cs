@@ -136,6 +136,23 @@ namespace PrintInvoice.Tests
             Assert.Equal(second.src_invoice_no, AppFixture.Hyphenated((string)label(second, "deleted")["toiOkjNo"]));
         }
 
+        // 番号のない取消は一覧のどの送り状も選ばず、何も消さない。スキップで cancel_sagawa_invoice_error が返る
+        [Fact]
+        public void CancelWithoutANumberDeletesNothing()
+        {
+            var d = invoice("SG-NONO");
+            using (var client = app.Connect())
+            {
+                print(client, d);
+                d.src_invoice_no = "";
+                client.Send("cancel_sagawa_invoice", batch(d));
+                Assert.Null(client.WaitAny(c => true, TimeSpan.FromSeconds(45)));
+                app.Ui(() => ((Button)frmProvider.frm_sagawa3_cancel.Controls.Find("btnSkip", true).Single()).PerformClick());
+                Assert.NotNull(client.WaitReply("cancel_sagawa_invoice_error", TimeSpan.FromSeconds(20)));
+            }
+            Assert.NotNull(label(d));
+        }
+
         [Fact]
         public void CancelForAnotherCarrierIsIgnored()
         {

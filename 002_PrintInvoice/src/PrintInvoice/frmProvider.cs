@@ -372,7 +372,15 @@ namespace PrintInvoice
 
             if (!Debugger.IsAttached)
             {
-                is_update = await CheckForUpdatesAsync();
+                try
+                {
+                    is_update = await CheckForUpdatesAsync();
+                }
+                catch (Exception ex)
+                {
+                    // ネットワークがない・更新サーバーに届かないときは、更新せずにこのまま起動する
+                    add_log("更新確認エラー: " + ex.Message);
+                }
             }
             if (is_update == false)
             {
@@ -408,7 +416,10 @@ namespace PrintInvoice
 
         private static void HandleServerNewSessionConnected(WebSocketSession session)
         {
-            frm.session_ary.Add(session.SessionID, session);
+            lock (frm.session_ary)
+            {
+                frm.session_ary.Add(session.SessionID, session);
+            }
 
             //接続があった場合はログ出力
             frmProvider.frm.Invoke((MethodInvoker)(() =>
@@ -995,7 +1006,10 @@ namespace PrintInvoice
         {
             if (frm != null)
             {
-                frm.session_ary.Remove(session.SessionID);
+                lock (frm.session_ary)
+                {
+                    frm.session_ary.Remove(session.SessionID);
+                }
 
                 lock (session_keys)
                 {
@@ -1077,15 +1091,22 @@ namespace PrintInvoice
 
             var mgr = new UpdateManager(update_url);
 
-            // check for new version
-            var newVersion = await mgr.CheckForUpdatesAsync();
-            if (newVersion == null)
+            try
             {
-                MessageBox.Show("最新版です");
+                // check for new version
+                var newVersion = await mgr.CheckForUpdatesAsync();
+                if (newVersion == null)
+                {
+                    MessageBox.Show("最新版です");
+                }
+                else
+                {
+                    await CheckForUpdatesAsync();
+                }
             }
-            else
+            catch (Exception ex)
             {
-                await CheckForUpdatesAsync();
+                MessageBox.Show("更新を確認できませんでした: " + ex.Message);
             }
         }
 
