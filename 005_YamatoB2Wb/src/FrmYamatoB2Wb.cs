@@ -474,7 +474,7 @@ var correct = false;
 
 var rdo_service = $(""input[name = 'serviceType'][value = '"+ service_type.ToString() + @"']"");
 
-if ( rdo_service != null &&
+if ( rdo_service.length > 0 &&
      !guardFlg ) {
   
   rdo_service.trigger('click');
