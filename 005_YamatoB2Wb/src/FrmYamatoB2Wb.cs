@@ -2093,13 +2093,15 @@ return _pdf_content;
         /// <summary>
         /// Drops the current job; a saved batch is dropped with its list, so Idle does not start it
         /// again. Idle lets the next tick take the next queued order while the form
-        /// is hidden and the timer keeps running. PrintError receives cur_invoice_data, which can
-        /// be null in the batch flow.
+        /// is hidden and the timer keeps running. PrintError receives cur_invoice_data, or in the
+        /// batch flow each order of the batch.
         /// </summary>
         private void btnSkip_Click(object sender, EventArgs e)
         {
+            List<InvoiceData> skipped = new List<InvoiceData> { cur_invoice_data };
             if (status >= EnmStatus.StartPrintSavedIssue)
             {
+                skipped = new List<InvoiceData>(this.saved_issue_data_ary);
                 this.saved_issue_data_ary.Clear();
             }
             status = EnmStatus.Idle;
@@ -2107,7 +2109,7 @@ return _pdf_content;
 
             if (this.PrintError != null)
             {
-                this.PrintError(cur_invoice_data);
+                skipped.ForEach(data => this.PrintError(data));
             }
         }
 

@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace PrintInvoice.Tests
@@ -138,6 +139,22 @@ namespace PrintInvoice.Tests
             Assert.True((bool)shipment(first)["from_saved"]);
             Assert.Equal("7", (string)shipment(second)["service_type"]);
             Assert.Equal(new[] { 2, 3, 4, 5, 6 }, print_of(shipment(first))["positions"].Values<int>());
+        }
+
+        // 保存していない注文の一括発行は B2 の検索で止まる。スキップでその注文のエラーが返る
+        [Fact]
+        public void SkipOnAStuckSavedBatchRepliesErrorForItsOrders()
+        {
+            var d = invoice("YM-UNSAVED", mail);
+            using (var client = app.Connect())
+            {
+                client.Send("print_yamato_saved_invoice", batch("2", d));
+                Assert.Null(client.WaitAny(c => true, TimeSpan.FromSeconds(30)));
+                app.Ui(() => ((Button)frmProvider.frm_yamato.Controls.Find("btnSkip", true).Single()).PerformClick());
+                Reply r = client.WaitReply("print_yamato_invoice_error", TimeSpan.FromSeconds(20));
+                Assert.NotNull(r);
+                Assert.Equal(d.id, (string)JObject.Parse(r.message)["id"]);
+            }
         }
 
         [Fact]
