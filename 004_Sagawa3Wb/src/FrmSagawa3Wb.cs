@@ -1590,7 +1590,7 @@ return correct;
         {
 			status = EnmStatus.Idle;
 
-			// 読み込んだ送り状の PDF は、印刷を待たずに飛ばしても閉じて消す（済んだものはそのまま）
+			// 読み込んだ送り状の PDF は、印刷を待たずに飛ばしても閉じて消す（印刷後に閉じて消したものなら何も変わらない）
 			this._pdfDoc?.Dispose();
 			if( this._pdf_file_path != null )
 			{
