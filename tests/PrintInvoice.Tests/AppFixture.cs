@@ -66,6 +66,9 @@ namespace PrintInvoice.Tests
 
         public T Ui<T>(Func<T> f) => (T)Form.Invoke(f);
 
+        /// <summary>送り状フォームのスキップボタンを押す</summary>
+        public void PressSkip(Form form) => Ui(() => ((Button)form.Controls.Find("btnSkip", true).Single()).PerformClick());
+
         public BackOfficeClient Connect()
         {
             var client = new BackOfficeClient();

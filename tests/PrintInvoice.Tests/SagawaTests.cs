@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using Xunit;
 
 namespace PrintInvoice.Tests
@@ -147,7 +146,7 @@ namespace PrintInvoice.Tests
                 d.src_invoice_no = "";
                 client.Send("cancel_sagawa_invoice", batch(d));
                 Assert.Null(client.WaitAny(c => true, TimeSpan.FromSeconds(45)));
-                app.Ui(() => ((Button)frmProvider.frm_sagawa3_cancel.Controls.Find("btnSkip", true).Single()).PerformClick());
+                app.PressSkip(frmProvider.frm_sagawa3_cancel);
                 Assert.NotNull(client.WaitReply("cancel_sagawa_invoice_error", TimeSpan.FromSeconds(20)));
             }
             Assert.NotNull(label(d));
@@ -178,7 +177,7 @@ namespace PrintInvoice.Tests
                 client.Send("print_sagawa_invoice", batch(d));
                 Assert.True(AppFixture.Wait(() => app.Ui(() => frmProvider.frm_sagawa3 != null && frmProvider.frm_sagawa3.invoice_data_ary.Count == 0), 60));
                 Assert.Null(client.WaitAny(c => true, TimeSpan.FromSeconds(15)));
-                app.Ui(() => ((Button)frmProvider.frm_sagawa3.Controls.Find("btnSkip", true).Single()).PerformClick());
+                app.PressSkip(frmProvider.frm_sagawa3);
                 Reply r = client.WaitReply("print_sagawa_invoice_error", TimeSpan.FromSeconds(20));
                 Assert.NotNull(r);
                 Assert.Equal(d.id, (string)JObject.Parse(r.message)["id"]);

@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using Xunit;
 
 namespace PrintInvoice.Tests
@@ -150,7 +149,7 @@ namespace PrintInvoice.Tests
             {
                 client.Send("print_yamato_saved_invoice", batch("2", d));
                 Assert.Null(client.WaitAny(c => true, TimeSpan.FromSeconds(30)));
-                app.Ui(() => ((Button)frmProvider.frm_yamato.Controls.Find("btnSkip", true).Single()).PerformClick());
+                app.PressSkip(frmProvider.frm_yamato);
                 Reply r = client.WaitReply("print_yamato_invoice_error", TimeSpan.FromSeconds(20));
                 Assert.NotNull(r);
                 Assert.Equal(d.id, (string)JObject.Parse(r.message)["id"]);
