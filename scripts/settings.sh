@@ -3,7 +3,7 @@
 # printer and the portal stand-in's accounts. Mono keeps them in
 # ~/.local/share/PrintInvoice/PrintInvoice.exe_Url_<sha1 of file://<exe path>>/user.config.
 set -eu
-exe=$(cd "$(dirname "$0")/.." && pwd)/002_PrintInvoice/bin/Debug/net48/PrintInvoice.exe
+exe=$(cd "$(dirname "$0")/.." && pwd)/PrintInvoice/bin/Debug/net48/PrintInvoice.exe
 dir=~/.local/share/PrintInvoice/PrintInvoice.exe_Url_$(printf 'file://%s' "$exe" | sha1sum | cut -c1-40)
 mkdir -p "$dir"
 printer=${PRINTER:-PDF}

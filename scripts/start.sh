@@ -6,9 +6,9 @@ set -eu
 cd "$(dirname "$0")/.."
 bash scripts/setup.sh
 [ -d node_modules/pdf-lib ] || npm ci --no-audit --no-fund
-[ -f 002_PrintInvoice/bin/Debug/net48/PrintInvoice.exe ] || dotnet build PrintInvoice.sln
+[ -f PrintInvoice/bin/Debug/net48/PrintInvoice.exe ] || dotnet build PrintInvoice.sln
 eval "$(bash scripts/portal.sh)"
-exe=002_PrintInvoice/bin/Debug/net48/PrintInvoice.exe
-[ "${1:-}" = pickinglist ] && exe=003_PrintPickingList/bin/Debug/net48/PrintPickingList.exe
+exe=PrintInvoice/bin/Debug/net48/PrintInvoice.exe
+[ "${1:-}" = pickinglist ] && exe=PrintPickingList/bin/Debug/net48/PrintPickingList.exe
 if [ -n "${DISPLAY:-}" ]; then exec mono "$exe"; fi
 exec xvfb-run -a mono "$exe"
