@@ -91,9 +91,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "佐川送り状印刷完了送信 " + msg.message;
-            add_log(log);
+            add_log("佐川送り状印刷完了送信 " + msg.message);
         }
         private void notify_sagawa_invoice_print_error(WebSocketSession sess, InvoiceData invoice_data)
         {
@@ -105,9 +103,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "佐川送り状印刷エラー送信 " + msg.message;
-            add_log(log);
+            add_log("佐川送り状印刷エラー送信 " + msg.message);
         }
 
         private void notify_sagawa_invoice_cancel_completed(WebSocketSession sess, InvoiceData invoice_data)
@@ -120,9 +116,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "佐川送り状キャンセル完了送信 " + msg.message;
-            add_log(log);
+            add_log("佐川送り状キャンセル完了送信 " + msg.message);
         }
         private void notify_sagawa_invoice_cancel_error(WebSocketSession sess, InvoiceData invoice_data)
         {
@@ -134,9 +128,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "佐川送り状キャンセルエラー送信 " + msg.message;
-            add_log(log);
+            add_log("佐川送り状キャンセルエラー送信 " + msg.message);
         }
 
         private void notify_print_pickinglist_completed(WebSocketSession sess, PickingListData pickinglist_data)
@@ -151,9 +143,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ピッキングリスト印刷完了送信 " + msg.message;
-            add_log(log);
+            add_log("ピッキングリスト印刷完了送信 " + msg.message);
         }
         private void notify_print_pickinglist_error(WebSocketSession sess, PickingListData pickinglist_data)
         {
@@ -165,9 +155,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ピッキングリスト印刷エラー送信 " + msg.message;
-            add_log(log);
+            add_log("ピッキングリスト印刷エラー送信 " + msg.message);
         }
 
 
@@ -183,9 +171,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ヤマトネコポス送り状印刷完了送信 " + msg.message;
-            add_log(log);
+            add_log("ヤマトネコポス送り状印刷完了送信 " + msg.message);
         }
 
         private void notify_yamato_save_invoice_print_completed(WebSocketSession sess, List<InvoiceData> invoice_data_ary)
@@ -200,9 +186,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ヤマトネコポス送り状印刷完了送信 " + msg.message;
-            add_log(log);
+            add_log("ヤマトネコポス送り状印刷完了送信 " + msg.message);
         }
 
         private void notify_yamato_invoice_print_error(WebSocketSession sess, InvoiceData invoice_data)
@@ -215,9 +199,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ヤマトネコポス送り状印刷エラー送信 " + msg.message;
-            add_log(log);
+            add_log("ヤマトネコポス送り状印刷エラー送信 " + msg.message);
         }
 
 
@@ -234,9 +216,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ヤマト運輸送り状印刷完了送信 " + msg.message;
-            add_log(log);
+            add_log("ヤマト運輸送り状印刷完了送信 " + msg.message);
         }
 
         private void notify_yamato_takuhai_save_invoice_print_completed(WebSocketSession sess, List<InvoiceData> invoice_data_ary)
@@ -251,9 +231,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ヤマト運輸送り状印刷完了送信 " + msg.message;
-            add_log(log);
+            add_log("ヤマト運輸送り状印刷完了送信 " + msg.message);
         }
 
         private void notify_yamato_takuhai_invoice_print_error(WebSocketSession sess, InvoiceData invoice_data)
@@ -266,9 +244,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ヤマト運輸送り状印刷エラー送信 " + msg.message;
-            add_log(log);
+            add_log("ヤマト運輸送り状印刷エラー送信 " + msg.message);
         }
 
 
@@ -284,9 +260,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ヤマトコレクト送り状印刷完了送信 " + msg.message;
-            add_log(log);
+            add_log("ヤマトコレクト送り状印刷完了送信 " + msg.message);
         }
 
         private void notify_yamato_collect_save_invoice_print_completed(WebSocketSession sess, List<InvoiceData> invoice_data_ary)
@@ -301,9 +275,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ヤマトコレクト送り状印刷完了送信 " + msg.message;
-            add_log(log);
+            add_log("ヤマトコレクト送り状印刷完了送信 " + msg.message);
         }
 
         private void notify_yamato_collect_invoice_print_error(WebSocketSession sess, InvoiceData invoice_data)
@@ -316,9 +288,7 @@ namespace PrintInvoice
             send_ecrypt_message(sess, send_str_src);
 
 
-            String log = "";
-            log += "ヤマトコレクト送り状印刷エラー送信 " + msg.message;
-            add_log(log);
+            add_log("ヤマトコレクト送り状印刷エラー送信 " + msg.message);
         }
 
         private void send_ecrypt_message(WebSocketSession sess, string send_str_src)
@@ -903,8 +873,6 @@ namespace PrintInvoice
         private YamatoB2Wb.FrmYamatoB2Wb setup_yamato_frm()
         {
             FrmYamatoB2Wb frm_yamato = new FrmYamatoB2Wb();
-
-            frm_yamato = new FrmYamatoB2Wb();
             frm_yamato.user_name = Settings.Default.yamato_user_id;
             frm_yamato.user_pass = Settings.Default.yamato_user_pass;
             frm_yamato.printer_name = Settings.Default.printer_name_yamato;
