@@ -95,10 +95,10 @@ namespace PrintPickingList
             string fontBase64 = Convert.ToBase64String(File.ReadAllBytes(fontPath));
             string fontkit_js = File.ReadAllText(fontkit_js_path);
 
-            string embeddedFontBase64 = $"window.embeddedFontBase64 = \"{fontBase64}\";";
+            string embedded_font_js = $"window.embeddedFontBase64 = \"{fontBase64}\";";
 
             webView21.ExecuteScriptAsync(pdf_lib_js);
-            webView21.ExecuteScriptAsync(embeddedFontBase64);
+            webView21.ExecuteScriptAsync(embedded_font_js);
             webView21.ExecuteScriptAsync(fontkit_js);
 
             webView21.CoreWebView2.WebMessageReceived += WebMessageReceived;
@@ -205,7 +205,7 @@ namespace PrintPickingList
         {
             // True when nothing is waiting. An order already dequeued and still printing does not
             // count.
-            return pickinglist_data_ary.Count() == 0 ? true : false;
+            return pickinglist_data_ary.Count() == 0;
         }
 
         private async void timer1_Tick(object sender, EventArgs e)
@@ -476,7 +476,7 @@ const dateStr = `出力日時: ${{
   const textWidth = font.widthOfTextAtSize(dateStr, fontSizeDate);
   
   // A4横幅595、右端から10ptの余白をとって右寄せ
-  const xDate = 595 - 10 - textWidth;
+  const xDate = PAGE_WIDTH - 10 - textWidth;
   const yDate = 822; // 上から20ptほど下、ヘッダの上に出すなら 820〜830
 
   const pages = pdfDoc.getPages();
@@ -515,14 +515,6 @@ const dateStr = `出力日時: ${{
         /// </summary>
         public async Task output_picking_list(PickingListData pickingListData)
         {
-            var options = new JsonSerializerOptions
-            {
-                PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
-                Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
-            };
-
-            string json = JsonSerializer.Serialize(pickingListData, options);
-
             // drawWrappedText breaks by character, so text with no spaces, such as Japanese, still
             // wraps. A '\n' forces a new line. A single character wider than maxWidth still gets a
             // line of its own. It returns minus the height used, at 4 points more than the font
@@ -693,7 +685,7 @@ const {{ PDFDocument, rgb, StandardFonts }} = PDFLib;
 
                 // The bitmap is rendered at the same DPI and drawn at its size in page units
                 // (1/100 inch), so the page prints at its real size.
-                using (var image = _pdfDoc.Render(page, width, height, (float)dpi, (float)dpi, true))
+                using (var image = _pdfDoc.Render(page, width, height, dpi, dpi, true))
                 {
                     // Graphicsオブジェクトを取得
                     if (is_trial)
