@@ -104,7 +104,7 @@ namespace Sagawa3Wb
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "FrmSagawa3CancelWb";
             this.Text = "佐川送り状キャンセル中";
-            this.Load += new System.EventHandler(this.FrmSagawa3Wb_Load);
+            this.Load += new System.EventHandler(this.FrmSagawa3CancelWb_Load);
             ((System.ComponentModel.ISupportInitialize)(this.webView21)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.dummyWebView2)).EndInit();
             this.ResumeLayout(false);

@@ -95,7 +95,7 @@ namespace Sagawa3Wb
         /// InitializeAsync isn't awaited, so the form finishes loading before WebView2 is ready.
         /// The timer's null check covers that gap.
         /// </summary>
-        private void FrmSagawa3Wb_Load(object sender, EventArgs e)
+        private void FrmSagawa3CancelWb_Load(object sender, EventArgs e)
         {
             InitializeAsync();
 
@@ -110,7 +110,6 @@ namespace Sagawa3Wb
 
         private void btnTest_Click(object sender, EventArgs e)
         {
-            Queue<InvoiceData> q = invoice_data_ary;
             InvoiceData data = new InvoiceData()
             {
                 id = "1",
@@ -133,7 +132,7 @@ namespace Sagawa3Wb
             data.total_intax = "1100";
             data.ret_invoice_no = "450073150715";
 
-            q.Enqueue(data);
+            invoice_data_ary.Enqueue(data);
         }
 
 

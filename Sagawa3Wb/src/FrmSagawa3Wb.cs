@@ -66,16 +66,16 @@ namespace Sagawa3Wb
 		public Queue<Common.InvoiceData> invoice_data_ary = new Queue<Common.InvoiceData>();
 
 		public delegate void PrintCompleteDelegate( Common.InvoiceData data );
-        public FrmSagawa3Wb.PrintCompleteDelegate PrintComplete;
+        public PrintCompleteDelegate PrintComplete;
 
         public delegate void PrintErrorDelegate( Common.InvoiceData data );
-        public FrmSagawa3Wb.PrintErrorDelegate PrintError;
+        public PrintErrorDelegate PrintError;
 
 		public delegate void PrintPdfCompleteDelegate( bool is_complete );
-		public FrmSagawa3Wb.PrintPdfCompleteDelegate PrintPdfComplete;
+		public PrintPdfCompleteDelegate PrintPdfComplete;
 
 		public delegate void LoginTestCompleteDelegate( bool is_complete );
-		public FrmSagawa3Wb.LoginTestCompleteDelegate LoginTestComplete;
+		public LoginTestCompleteDelegate LoginTestComplete;
 
 		private string _pdf_file_path;
 
@@ -431,13 +431,13 @@ document.getElementsByTagName('head')[0].appendChild(j);
 					}
 					case EnmStatus.PrintPdf_AnalysePdf:
 					{
-						this.Process_PrintPdf_AnalysePdf();
+						this.ProcessPrintPdf_AnalysePdf();
 
 						break;
 					}
 					case EnmStatus.PrintPdf_Print:
 					{
-						this.Process_PrintPdf_Print();
+						this.ProcessPrintPdf_Print();
 
 						break;
 					}
@@ -1259,7 +1259,7 @@ return correct;
         /// result is the last "####-####-####" line on the first page that has one. With no match,
         /// ret_invoice_no is left unchanged.
         /// </summary>
-        private void Process_PrintPdf_AnalysePdf()
+        private void ProcessPrintPdf_AnalysePdf()
         {
 			// The document stays open until ProcessPrintPdf_PrintWait, because print_pdf renders
 			// its pages from it.
@@ -1292,7 +1292,7 @@ return correct;
 			status = EnmStatus.PrintPdf_Print;
         }
 
-        private void Process_PrintPdf_Print()
+        private void ProcessPrintPdf_Print()
         {
 			this.print_pdf( this._pdfDoc, ( print_complete ) =>
 			{
